@@ -1,0 +1,122 @@
+using System;
+
+namespace PtxUtils
+{
+    /// <summary>
+    /// Works like an IniFile, but performs escaping on special characters so that section, key, and value
+    /// strings are unaffected by into-file representation.
+    /// </summary>
+    public class EscapedIniFile : IniFile
+    {
+        public EscapedIniFile(string filename)
+            : base(filename)
+        {
+        }
+
+        public void Write(string section, string key, string value)
+        {
+            base.Write(section, key, Escape(value));
+        }
+
+        public string Read(string section, string key)
+        {
+            return Unescape(base.Read(section, key));
+        }
+
+        public string Read(string section, string key, string defaultValue)
+        {
+            return Unescape(base.Read(section, key, defaultValue));
+        }
+
+        protected static string Escape(string value)
+        {
+            string result = "";
+
+            string input = value;
+
+            for (int i = 0; i < input.Length; i++)
+            {
+                char c = input[i];
+
+                switch (c)
+                {
+                    case '\n':
+                        result += "\\n";
+                        break;
+                    case '\r':
+                        result += "\\r";
+                        break;
+                    case '\t':
+                        result += "\\t";
+                        break;
+                    case ' ':
+                        result += "\\s";
+                        break;
+                    default:
+                        if (c > 127 || c <= 32 || c == '\\')
+                        {
+                            result += "\\u" + ((int)c).ToString("x4");
+                            break;
+                        }
+                        result += c;
+                        break;
+                }
+            }
+
+            return result;
+        }
+
+        public static string Unescape(string value)
+        {
+            if (value == null) return null;
+
+            string result = "";
+
+            for (int i = 0; i < value.Length; i++)
+            {
+                char c = value[i];
+
+                if (c == '\\')
+                {
+                    string s2 = value.Substring(i + 1);
+                    char c2 = s2[0];
+
+                    switch (c2)
+                    {
+                        case '\\':
+                            result += "\\";
+                            i++;
+                            break;
+                        case 't':
+                            result += "\t";
+                            i++;
+                            break;
+                        case 's':
+                            result += " ";
+                            i++;
+                            break;
+                        case 'r':
+                            result += "\r";
+                            i++;
+                            break;
+                        case 'n':
+                            result += "\n";
+                            i++;
+                            break;
+                        case 'u':
+                            result += (char) Convert.ToInt32(s2.Substring(1, 4), 16);
+                            i += 5;
+                            break;
+                    }
+
+                    continue;
+                }
+
+                result += c;
+            }
+            
+            return result;
+        }
+    }
+
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Text;
+using System.Xml.XPath;
+
+namespace PtxUtils
+{
+	public class ValidationError
+	{
+		public readonly string Message;
+		public readonly XPathNavigator Node;
+		private string xpath;
+
+		public ValidationError(string message, XPathNavigator node)
+		{
+			Message = message;
+			Node = node;
+		}
+
+
+		public string XPath
+		{
+			get
+			{
+				// The path is built only once and cached. With no node it stays null.
+				if (xpath != null || Node == null)
+					return xpath;
+
+				// XPathNavigator is a reference type, so MoveToParent moves the Node instance
+				// itself. After the first call, Node points at the root.
+				var node = Node;
+				var bldr = new StringBuilder();
+				// This walks from the node up to the root, prepending each element or attribute
+				// name. Other node kinds such as text or the root add nothing. Prefixes and
+				// positions are dropped, so sibling elements with the same name get the same path.
+				do
+				{
+					switch (node.NodeType)
+					{
+						case XPathNodeType.Element:
+							bldr.Insert(0, "/" + node.LocalName);
+							break;
+						case XPathNodeType.Attribute:
+							bldr.Insert(0, "/@" + node.LocalName);
+							break;
+					}
+				} while(node.MoveToParent());
+				xpath = bldr.ToString();
+				return xpath;
+			}
+		}
+
+		public override bool Equals(object obj)
+		{
+			if (obj == null)
+				return false;
+			// Equality is decided by hash code alone, so unrelated objects, or errors whose hashes
+			// collide, compare as equal.
+			var match = GetHashCode() == obj.GetHashCode();
+			return match;
+		}
+
+		public override int GetHashCode()
+		{
+			// The hash combines the path and the message by XOR. A null or empty path hashes like
+			// the empty string.
+			var hashCode = ((!string.IsNullOrEmpty(XPath) ? XPath.GetHashCode() : "".GetHashCode()) ^ Message.GetHashCode());
+			return hashCode;
+		}
+
+		public override string ToString()
+		{
+			return String.Format("{0}: {1}", XPath, Message);
+		}
+	}
+}
