@@ -10,4 +10,10 @@ namespace PtxUtils {
   /// <typeparam name="E">EventArgs from .Net 'EventHandler' model</typeparam>
   /// <param name="eventHandler">event to Accept/Reject</param>
   public delegate void UnregisterCallback<E>([NotNull] EventHandler<E> eventHandler) where E : EventArgs;
+
+  /// <summary>
+  /// The same callback for a plain .Net 'EventHandler'.
+  /// </summary>
+  /// <param name="eventHandler">event to Accept/Reject</param>
+  public delegate void UnregisterCallback([NotNull] EventHandler eventHandler);
 }
