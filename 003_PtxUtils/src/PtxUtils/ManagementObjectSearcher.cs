@@ -1,4 +1,3 @@
-using Paratext;
 using System;
 
 namespace PtxUtils
@@ -11,7 +10,7 @@ namespace PtxUtils
         /// </summary>
         public static object Create(string searchQuery)
         {
-            return Paratext.ReflectionHelperLite.CreateObjectFromSystemLib("System.Management, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", "System.Management.ManagementObjectSearcher", new object[] { searchQuery });
+            return ReflectionHelperLite.CreateObjectFromSystemLib("System.Management, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", "System.Management.ManagementObjectSearcher", new object[] { searchQuery });
         }
     }
 }
