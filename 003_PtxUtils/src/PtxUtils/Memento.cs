@@ -254,9 +254,10 @@ namespace PtxUtils
                     return obj;
                 }
             }
-            catch (InvalidDataException)
+            catch (Exception e) when (e is InvalidDataException || e is IOException)
             {
-                // Not compressed: fall back to reading plain XML
+                // Not compressed: fall back to reading plain XML (Mono reports this as an
+                // IOException)
                 return GetXml<T>(path);
             }
         }
