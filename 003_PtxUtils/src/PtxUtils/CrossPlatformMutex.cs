@@ -51,6 +51,12 @@ namespace PtxUtils
                 lock (_lock)
                 {
                     // OK to get this far even if we haven't got a lock on this particular file if some other thread has a lock.
+                    // A repeat wait is undone by its own release; the last release frees the file.
+                    if (_lockCount > 1)
+                    {
+                        _lockCount--;
+                        return;
+                    }
                     if (_lockCount != 1)
                         return;
 
@@ -86,8 +92,8 @@ namespace PtxUtils
                     // We already have a lock...
                     if (linuxHaveLock.Contains(_linuxLockFileName))
                     {
-                        // A repeat wait while the lock is held only bumps the count; ReleaseMutex
-                        // then returns early unless the count is exactly one.
+                        // A repeat wait while the lock is held only bumps the count; each
+                        // ReleaseMutex takes one off, and the last one frees the lock.
                         _lockCount++;
                         return true; // On Windows it's OK to return success if we already have a mutex.
                     }
