@@ -30,10 +30,13 @@ namespace PtxUtils
                 var timeParts = timeAndZoneParts[0].Split(new []{':'});
                 
                 // Splitting on '+' or '-' removes the sign, so it is restored below for negative
-                // zones.
+                // zones, on the hours and the minutes alike.
                 var timeZoneParts = timeAndZoneParts[1].Split(new []{':'});
                 if (hasLegacyTimeZone)
+                {
                     timeZoneParts[0] = '-' + timeZoneParts[0];
+                    timeZoneParts[1] = '-' + timeZoneParts[1];
+                }
 
                 var utcOffset = new TimeSpan( Int32.Parse(timeZoneParts[0]), Int32.Parse(timeZoneParts[1]), 0);
 
