@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Xml.Serialization;
 using PtxUtils.Extensions;
@@ -112,6 +113,26 @@ namespace PtxUtils.Tests
 
 			Memento.Set<Point>(typeof(MementoTests), "k", null);
 			Assert.Equal(0, Memento.Get<Point>(typeof(MementoTests), "k").X);
+		}
+	
+		private class FailingSettings : ApplicationSettingsBase
+		{
+			public int Saves;
+			public Exception Error;
+			public override void Save() { Saves++; throw Error; }
+		}
+
+		[Fact]
+		public void SafeSave_RetriesConfigurationErrorsButNotLockedFiles()
+		{
+			var settings = new FailingSettings { Error = new ConfigurationErrorsException("busy") };
+			settings.SafeSave();
+			Assert.Equal(3, settings.Saves);
+			settings = new FailingSettings { Error = new IOException("locked") };
+			settings.SafeSave();
+			Assert.Equal(1, settings.Saves);
+			settings = new FailingSettings { Error = new UnauthorizedAccessException() };
+			Assert.Throws<UnauthorizedAccessException>(() => settings.SafeSave());
 		}
 	}
 }
