@@ -6,20 +6,8 @@ using Xunit;
 
 namespace PtxUtils.Tests
 {
-	public class IniTests : IDisposable
+	public class IniTests : TempFolderTests
 	{
-		private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
-		public IniTests()
-		{
-			Directory.CreateDirectory(folder);
-		}
-
-		public void Dispose()
-		{
-			Directory.Delete(folder, true);
-		}
-
 		[Fact]
 		public void IniFile_WritesReadsAndRemovesKeys_KeepingComments()
 		{

@@ -13,20 +13,8 @@ namespace PtxUtils.Tests
 		public string Name;
 	}
 
-	public class MementoTests : IDisposable
+	public class MementoTests : TempFolderTests
 	{
-		private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
-		public MementoTests()
-		{
-			Directory.CreateDirectory(folder);
-		}
-
-		public void Dispose()
-		{
-			Directory.Delete(folder, true);
-		}
-
 		[Fact]
 		public void SetXml_KeepsGoodFileAsBackupButNotCorruptOne()
 		{

@@ -97,20 +97,8 @@ namespace PtxUtils.Tests
 		}
 	}
 
-	public class ZipTests : IDisposable
+	public class ZipTests : TempFolderTests
 	{
-		private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
-		public ZipTests()
-		{
-			Directory.CreateDirectory(folder);
-		}
-
-		public void Dispose()
-		{
-			Directory.Delete(folder, true);
-		}
-
 		private ZipFile MakeZip()
 		{
 			var path = Path.Combine(folder, "test.zip");
