@@ -31,6 +31,22 @@ namespace PtxUtils.Tests
 			Assert.Equal(1, Memento.GetXml<Point>(path + ".bak").X);
 		}
 
+		public class Unwritable
+		{
+			public int X { get => throw new IOException("disk full"); set { } }
+		}
+
+		[Fact]
+		public void SetXml_FailedWriteLeavesFileAsItWas()
+		{
+			var path = Path.Combine(folder, "p.xml");
+			Memento.SetXml(new Point { X = 1 }, path);
+			var before = File.ReadAllText(path);
+			Assert.ThrowsAny<Exception>(() => Memento.SetXml(new Unwritable(), path));
+			Assert.Equal(before, File.ReadAllText(path));
+			Assert.Equal(new[] { path }, Directory.GetFiles(folder));
+		}
+
 		[Fact]
 		public void XmlRoundTrips_ThroughStringBytesGZipAndClone()
 		{

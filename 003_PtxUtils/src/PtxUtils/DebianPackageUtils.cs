@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace PtxUtils
@@ -21,8 +22,9 @@ namespace PtxUtils
 				yield break;
 			var nameRegex = new Regex("^(?:" + pattern + ")$");
 			string name = null, status = null, version = null;
-			// Each package is a paragraph of "Field: value" lines, ended by a blank line.
-			foreach (var line in File.ReadLines(DpkgStatusFile))
+			// Each package is a paragraph of "Field: value" lines, ended by a blank line (one is
+			// added for the last paragraph).
+			foreach (var line in File.ReadLines(DpkgStatusFile).Concat(new[] { string.Empty }))
 			{
 				if (line.Length == 0)
 				{
@@ -37,8 +39,6 @@ namespace PtxUtils
 				else if (line.StartsWith("Version: "))
 					version = line.Substring(9).Trim();
 			}
-			if (name != null && status == "install ok installed" && nameRegex.IsMatch(name))
-				yield return new KeyValuePair<string, string>(name, version);
 		}
 	}
 }
