@@ -78,7 +78,7 @@ namespace PtxUtils.Tests
 		/// <summary>
 		/// Writes a TrueType file holding only a name table with Windows Unicode records.
 		/// </summary>
-		public static void WriteFont(string path, string family, string subfamily, string fullName)
+		private static void WriteFont(string path, string family, string subfamily, string fullName)
 		{
 			var names = new[] { (1, family), (2, subfamily), (4, fullName) };
 			var strings = names.Select(n => Encoding.BigEndianUnicode.GetBytes(n.Item2)).ToArray();
