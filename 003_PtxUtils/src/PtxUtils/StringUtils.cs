@@ -32,8 +32,9 @@ namespace PtxUtils
 		}
 
 		/// <summary>
-		/// Reverses <see cref="EscapeText"/>. A backslash that starts no known escape is kept, so a
-		/// value written by hand (a Windows path, say) reads back unchanged.
+		/// Reverses <see cref="EscapeText"/>. A backslash that starts no known escape is kept as it
+		/// is, so a value written by hand reads back unchanged unless it holds "\", "" or "
+".
 		/// </summary>
 		public static string UnescapeText(string text)
 		{
