@@ -33,8 +33,7 @@ namespace PtxUtils
 
 		/// <summary>
 		/// Reverses <see cref="EscapeText"/>. A backslash that starts no known escape is kept as it
-		/// is, so a value written by hand reads back unchanged unless it holds "\", "" or "
-".
+		/// is, so a value written by hand reads back unchanged unless it holds "\\", "\r" or "\n".
 		/// </summary>
 		public static string UnescapeText(string text)
 		{
