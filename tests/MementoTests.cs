@@ -55,6 +55,8 @@ namespace PtxUtils.Tests
 			Assert.StartsWith("<Point>", xml);
 			Assert.Equal("five", Memento.FromXmlString<Point>(xml).Name);
 			Assert.Equal(0, Memento.FromXmlString<Point>("<bad").X);
+			// With the declaration too, no leading U+FEFF is left to break the reader.
+			Assert.Equal(5, Memento.FromXmlString<Point>(Memento.ToXmlString(point)).X);
 
 			var stream = new MemoryStream();
 			Memento.SetXml(point, stream);

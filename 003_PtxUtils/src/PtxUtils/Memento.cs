@@ -197,10 +197,10 @@ namespace PtxUtils
                     xmlwriter.Flush();
                 }
                 string ret = Encoding.UTF8.GetString(ms.ToArray());
-                // With the declaration omitted, the UTF-8 preamble decodes to a leading U+FEFF
-                // (65279), so it is removed and the string starts with the root element. An empty
-                // result would throw on ret[0].
-                return omitXmlDeclaration && ret[0] == 65279  ? ret.Substring(1) : ret;
+                // With or without the declaration, the UTF-8 preamble decodes to a leading U+FEFF
+                // (65279), so it is removed and the string starts with the declaration or the root
+                // element. An empty result would throw on ret[0].
+                return ret[0] == 65279  ? ret.Substring(1) : ret;
             }
 
         }
