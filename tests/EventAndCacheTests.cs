@@ -141,12 +141,13 @@ namespace PtxUtils.Tests
 			var loads = 0;
 			Func<int, string> load = k => { loads++; return "v" + k + new string('!', 1); };
 			var one = cache.Get(1, load);
+			Assert.Equal("v0!", cache.Get(0, load)); // the default value is a key like any other
 			cache.Get(2, load);
 			cache.Get(1, load);
 			cache.Get(3, load); // evicts 2, the least recently used
-			Assert.Equal(3, loads);
+			Assert.Equal(4, loads);
 			Assert.Same(one, cache.Get(1, load));
-			Assert.Equal(3, loads);
+			Assert.Equal(4, loads);
 			Assert.Contains(cache.Entries, e => e.Key == 3);
 		}
 
@@ -183,6 +184,8 @@ namespace PtxUtils.Tests
 			Assert.Throws<ArgumentException>(() => cache.Add("b", "again"));
 			cache.RemoveKey("b");
 			cache.Add("b", "again");
+			var ints = new WeakMRUCache<int, string>(2);
+			Assert.Throws<InvalidOperationException>(() => ints.Get(0, k => ints.Get(0, null)));
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace PtxUtils
         private readonly Dictionary<TKey,WeakReference> weak = new Dictionary<TKey,WeakReference>();
         private readonly int size;
         private readonly Object syncHandle = new Object();
-        private TKey currentlyActiveKey;
+        private object currentlyActiveKey; // null when no key is loading
 
         /// <param name="size">
         /// Strong (MRU) references to keep. If 0, just keep weak references.
@@ -66,7 +66,7 @@ namespace PtxUtils
                         // adding again would throw on the duplicate dictionary key.
                         if (!CheckWeakCache(key, ref result)) Add(key, result);
                     }
-                    finally { currentlyActiveKey = default(TKey); }
+                    finally { currentlyActiveKey = null; }
                 }
                 
                 return result;
