@@ -89,6 +89,8 @@ namespace PtxUtils.Tests
 			reloaded.Load();
 			Assert.Equal(value, reloaded.Read("S", "k"));
 			Assert.Null(reloaded.Read("S", "missing"));
+			// A default is given back as it is, not unescaped.
+			Assert.Equal("C:\\temp\\new\\", reloaded.Read("S", "missing", "C:\\temp\\new\\"));
 		}
 
 		[Fact]

@@ -25,7 +25,8 @@ namespace PtxUtils
 
         public string Read(string section, string key, string defaultValue)
         {
-            return Unescape(base.Read(section, key, defaultValue));
+            string value = base.Read(section, key);
+            return value == null ? defaultValue : Unescape(value);
         }
 
         protected static string Escape(string value)
