@@ -18,6 +18,8 @@ namespace PtxUtils.Tests
 		{
 			Assert.Equal("ab \u05D2\u05D1\u05D0", "ab \u05D0\u05D1\u05D2".ReverseRTLSegmentsInString());
 			Assert.Equal("plain", "plain".ReverseRTLSegmentsInString());
+			// Each letter keeps its vowel mark after it.
+			Assert.Equal("ab\u05D1\u05D0\u05B8cd", "ab\u05D0\u05B8\u05D1cd".ReverseRTLSegmentsInString());
 			Assert.Equal("", "".ReverseRTLSegmentsInString());
 			Assert.True('\u05D0'.IsRandALCat());
 			Assert.True('a'.IsLCat());
@@ -52,6 +54,7 @@ namespace PtxUtils.Tests
 		{
 			Assert.Equal(new[] { "arab", "rtl", "ar" }, TTFScriptNameFinder.GetScriptInfo("abc \u0628"));
 			Assert.Equal(new[] { "cyrl", "ltr", "ru" }, TTFScriptNameFinder.GetScriptInfo("\u0434"));
+			Assert.Equal(new[] { "thaa", "rtl", "" }, TTFScriptNameFinder.GetScriptInfo("\u078B\u07A8\u0788\u07AC\u0780\u07A8"));
 			Assert.Equal("latn", TTFScriptNameFinder.GetScriptName("Hello"));
 			Assert.Equal("he", TTFScriptNameFinder.GetLangID("\u05D0"));
 			Assert.Equal("", TTFScriptNameFinder.GetScriptName("123"));

@@ -106,9 +106,11 @@ namespace PtxUtils
 			foreach(var s in Segments(str)) {
 				if(!string.IsNullOrEmpty(s)) {
 					if(CharExtensions.IsRandALCat(s[0])) {
-						// Reverses UTF-16 chars, not text elements, so surrogate pairs and
-						// combining marks inside an RTL run come out in reversed order.
-						sb.Append(s.Reverse().ToArray());
+						// Reverses text elements, so each letter keeps its combining marks after
+						// it and surrogate pairs stay whole.
+						int[] starts = StringInfo.ParseCombiningCharacters(s);
+						for(int i = starts.Length - 1; i >= 0; i--)
+							sb.Append(s, starts[i], (i + 1 < starts.Length ? starts[i + 1] : s.Length) - starts[i]);
 					}else {
 						sb.Append(s);
 					}

@@ -69,7 +69,7 @@ namespace PtxUtils
 			scripts.Add(new TTFScriptRange("sinh", "ltr", "si", '\u0D80', '\u0DFF'));
 			scripts.Add(new TTFScriptRange("taml", "ltr", "ta", '\u0B80', '\u0BFF'));
 			scripts.Add(new TTFScriptRange("telu", "ltr", "te", 'ఀ', '౿'));
-			scripts.Add(new TTFScriptRange("thaa", "ltr", "", 'ހ', '\u07BF'));
+			scripts.Add(new TTFScriptRange("thaa", "rtl", "", 'ހ', '\u07BF'));
 			scripts.Add(new TTFScriptRange("thai", "ltr", "th", '\u0E00', '\u0E7F'));
 			scripts.Add(new TTFScriptRange("tibt", "ltr", "bo", 'ༀ', '\u0FFF'));
 			scripts.Add(new TTFScriptRange("yi", "ltr", "ii", 'ꀀ', '꾏'));
