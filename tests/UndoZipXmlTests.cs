@@ -186,6 +186,7 @@ namespace PtxUtils.Tests
 			var error = new ValidationError("bad number", nav.SelectSingleNode("/book/chapter/@n"));
 			Assert.Equal("/book/chapter/@n", error.XPath);
 			Assert.Equal("/book/chapter/@n: bad number", error.ToString());
+			Assert.Equal("n", error.Node.LocalName); // reading XPath leaves Node where it was
 			var same = new ValidationError("bad number", nav.SelectSingleNode("/book/chapter/@n"));
 			Assert.Equal(error, same);
 			Assert.NotEqual(error, new ValidationError("other", nav.SelectSingleNode("/book/chapter/verse/text()")));

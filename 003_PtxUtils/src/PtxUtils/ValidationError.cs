@@ -25,9 +25,8 @@ namespace PtxUtils
 				if (xpath != null || Node == null)
 					return xpath;
 
-				// XPathNavigator is a reference type, so MoveToParent moves the Node instance
-				// itself. After the first call, Node points at the root.
-				var node = Node;
+				// The walk moves a clone, so Node keeps pointing at the node in error.
+				var node = Node.Clone();
 				var bldr = new StringBuilder();
 				// This walks from the node up to the root, prepending each element or attribute
 				// name. Other node kinds such as text or the root add nothing. Prefixes and
