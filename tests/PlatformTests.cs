@@ -126,7 +126,7 @@ namespace PtxUtils.Tests
 		}
 	}
 
-	public class ErrorAndLogTests
+	public class ErrorAndLogTests : TempFolderTests
 	{
 		[Fact]
 		public void ErrorUtils_IgnoreAndRetryRules()
@@ -157,8 +157,7 @@ namespace PtxUtils.Tests
 		[Fact]
 		public void LogTraceListener_WritesAndTrimsByAFifth()
 		{
-			var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-			var path = Path.Combine(folder, "log.txt");
+			var path = Path.Combine(folder, "logs", "log.txt"); // a folder the listener makes
 			var listener = new LogTraceListener(path, 100);
 			try
 			{
@@ -175,7 +174,6 @@ namespace PtxUtils.Tests
 			finally
 			{
 				listener.Close();
-				Directory.Delete(folder, true);
 			}
 		}
 	}
