@@ -33,6 +33,12 @@ namespace PtxUtils.Tests
 			var text = File.ReadAllText(path);
 			Assert.Contains("# top comment", text);
 			Assert.Contains("# keep me", text);
+
+			// Create adds a section and keeps what the file holds.
+			new IniFile(path).Create("Four");
+			reloaded.Load();
+			Assert.Equal(new[] { "One", "Two", "Three", "Four" }, reloaded.GetSections());
+			Assert.Equal("22", reloaded.Read("Two", "b"));
 		}
 
 		[Fact]

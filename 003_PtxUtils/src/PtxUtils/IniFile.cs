@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace PtxUtils
@@ -34,12 +36,15 @@ namespace PtxUtils
         public string Filename { get { return filename; } }
 
         /// <summary>
-        /// Creates a section in the INI file.
+        /// Creates a section in the INI file, keeping what the file already holds.
         /// </summary>
         /// <param name="sectionName">Name of the new section to create.</param>
         public void Create(string sectionName)
         {
-            Load(new[]{"[" + sectionName + "]"});
+            if (File.Exists(filename))
+                Load();
+            if (!GetSections().Contains(sectionName))
+                WriteSection(sectionName, new KeyValuePair<string, string>[0]);
             Save();
         }
     }
