@@ -96,6 +96,8 @@ namespace PtxUtils.Tests
 			var folded = new List<string>();
 			Assert.Equal("a=1", Merge("a=1 a=2", "a=1", "a", MergeUtils.MergeOrderRules.Loose, false, (first, later) => folded.Add(later.Value)));
 			Assert.Equal(new[] { "2" }, folded);
+			// Strict with identical orders gives a repeated key once too.
+			Assert.Equal("a=1", Merge("a=1 a=2", "a=1 a=2", "a", MergeUtils.MergeOrderRules.Strict, false, (first, later) => { }));
 		}
 	}
 

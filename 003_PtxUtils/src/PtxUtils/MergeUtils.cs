@@ -64,8 +64,8 @@ namespace PtxUtils
                     // Strict mode - can't do anything unless we can keep us both happy
                     if (myAndTheirOrderIdentical)
                     {
-                        // Identical - go for it
-                        unionKeys = new List<K>(myKeys);
+                        // Identical - go for it (a repeated key is visited once)
+                        unionKeys = myKeys.Distinct().ToList();
                     }
                     else if (!myOrderChanged && !theirOrderChanged && !(haveMyLocalChanges && haveTheirLocalChanges))
                     {
