@@ -53,6 +53,10 @@ namespace PtxUtils.Tests
 			Assert.Equal("Linux\n", SystemCommandHelper.RunCommand("uname", "-s"));
 			Assert.Null(SystemCommandHelper.RunCommand("false", ""));
 			Assert.Null(SystemCommandHelper.RunCommand("/no/such/command", ""));
+			// Output larger than the pipe holds is read while the command runs.
+			var big = System.Threading.Tasks.Task.Run(() => SystemCommandHelper.RunCommand("seq", "100000"));
+			Assert.True(big.Wait(30000));
+			Assert.EndsWith("\n100000\n", big.Result);
 			Assert.Equal(SystemCommandHelper.RunCommand("uname", "-m"), UnameUtil.Machine);
 			var release = SystemCommandHelper.RunCommand("lsb_release", "-s -r");
 			Assert.Equal(release?.Trim(), LsbReleaseUtil.Release);

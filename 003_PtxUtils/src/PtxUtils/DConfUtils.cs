@@ -14,7 +14,7 @@ namespace PtxUtils
 
         public static string Read(string confSetting)
         {
-            var p = new Process();
+            using var p = new Process();
 
             p.StartInfo.FileName = "dconf";
             // Wraps the key in single quotes and turns each embedded quote into '\'' so it stays
@@ -33,10 +33,10 @@ namespace PtxUtils
                 // If dconf cannot be started, an empty string comes back instead of an exception.
                 return string.Empty;
             }
-            // Waits for exit before reading the redirected output, so output large enough to fill
-            // the pipe could keep the process from exiting.
-            p.WaitForExit();
+            // The output is read before waiting for exit, so output that fills the pipe can't keep
+            // the process from exiting.
             var output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
 
             return output;
         }

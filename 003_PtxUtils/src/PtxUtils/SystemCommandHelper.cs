@@ -11,7 +11,7 @@ namespace PtxUtils
         /// </summary>
         public static string RunCommand(string command, string args)
         {
-            var cmdInfo = new System.Diagnostics.Process();
+            using var cmdInfo = new System.Diagnostics.Process();
             cmdInfo.StartInfo.FileName = command;
             cmdInfo.StartInfo.Arguments = args;
             cmdInfo.StartInfo.UseShellExecute = false;
@@ -25,12 +25,12 @@ namespace PtxUtils
                 return null;
             }
 
-            // Output is read only after exit, so a command filling the pipe buffer can block
-            // forever.
+            // Output is read before waiting for exit, so a command filling the pipe buffer can go on.
+            var output = cmdInfo.StandardOutput.ReadToEnd();
             cmdInfo.WaitForExit();
             if (cmdInfo.ExitCode != 0)
                 return null;
-            return cmdInfo.StandardOutput.ReadToEnd();
+            return output;
         }
     }
 }
