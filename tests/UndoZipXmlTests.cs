@@ -152,6 +152,20 @@ namespace PtxUtils.Tests
 					Assert.True(LockedFromOtherThread(zip));
 				}
 				Assert.False(LockedFromOtherThread(zip));
+				// A reader that can't be made leaves the zip unlocked.
+				Assert.Throws<ArgumentNullException>(() => new LockingStreamReader(zip, zip["a.txt"], null));
+				Assert.False(LockedFromOtherThread(zip));
+			}
+			var secret = Path.Combine(folder, "secret.zip");
+			using (var zip = new ZipFile { Password = "pw" })
+			{
+				zip.AddEntry("s.txt", "hidden");
+				zip.Save(secret);
+			}
+			using (var zip = ZipFile.Read(secret))
+			{
+				Assert.ThrowsAny<ZipException>(() => new LockingBinaryReader(zip, zip["s.txt"]));
+				Assert.False(LockedFromOtherThread(zip));
 			}
 		}
 	}

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -36,7 +37,7 @@ namespace PtxUtils.Zip
 		public LockingStreamReader(ZipFile zipFile, ZipEntry entry, Encoding encoding): this(new LockedZipFile(zipFile), entry, encoding)
 		{
 		}
-		protected LockingStreamReader(LockedZipFile lockedZipFile, ZipEntry entry, Encoding encoding) : base(entry.OpenReader(), encoding)
+		protected LockingStreamReader(LockedZipFile lockedZipFile, ZipEntry entry, Encoding encoding) : base(lockedZipFile.OpenReader(entry, encoding != null), encoding)
 		{
 			_zipFile = lockedZipFile;
 		}
@@ -93,7 +94,7 @@ namespace PtxUtils.Zip
 		/// <summary>
 		/// As with LockingStreamReader, the lock is taken in LockedZipFile before OpenReader runs.
 		/// </summary>
-		protected LockingBinaryReader(LockedZipFile lockedZipFile, ZipEntry entry) : base(entry.OpenReader())
+		protected LockingBinaryReader(LockedZipFile lockedZipFile, ZipEntry entry) : base(lockedZipFile.OpenReader(entry))
 		{
 			_zipFile = lockedZipFile;
 		}
@@ -134,6 +135,25 @@ namespace PtxUtils.Zip
 		{
 			Monitor.Enter(zipfile);
 			_zipfile = zipfile;
+		}
+
+		/// <summary>
+		/// Opens the entry while the monitor is held. If it can't be opened, or a text reader has no
+		/// encoding, the monitor is released before the exception goes on, as no reader will hold it.
+		/// </summary>
+		internal Stream OpenReader(ZipEntry entry, bool hasEncoding = true)
+		{
+			try
+			{
+				if (!hasEncoding)
+					throw new ArgumentNullException("encoding");
+				return entry.OpenReader();
+			}
+			catch
+			{
+				Monitor.Exit(_zipfile);
+				throw;
+			}
 		}
 
 		internal ZipFile SynchronizationObject()
