@@ -21,6 +21,9 @@ namespace PtxUtils.Tests
 			// Each letter keeps its vowel mark after it.
 			Assert.Equal("ab\u05D1\u05D0\u05B8cd", "ab\u05D0\u05B8\u05D1cd".ReverseRTLSegmentsInString());
 			Assert.Equal("", "".ReverseRTLSegmentsInString());
+			// A space nearer the RTL word goes with it, and a leading one takes the context to its right.
+			Assert.Equal("ab \u05D1\u05D0 ", "ab  \u05D0\u05D1".ReverseRTLSegmentsInString());
+			Assert.Equal("\u05D1\u05D0 ", " \u05D0\u05D1".ReverseRTLSegmentsInString());
 			Assert.True('\u05D0'.IsRandALCat());
 			Assert.True('a'.IsLCat());
 			Assert.False(' '.IsLCat());

@@ -47,8 +47,8 @@ namespace PtxUtils
 
 		/// <summary>
 		/// Only the first char of a text element decides its direction. For a weak element, a
-		/// strong character to the right wins only when it is strictly closer; on a tie the left
-		/// side wins, and with no strong character on either side the element is Weak.
+		/// strong character to the right wins when it is strictly closer or none is to the left; on a
+		/// tie the left side wins, and with no strong character on either side the element is Weak.
 		/// </summary>
 		private static BidiContext FindNearestContext(List<string> list, int index) {
 			if(CharExtensions.IsRandALCat(list[index][0])) return BidiContext.RTL;
@@ -56,7 +56,7 @@ namespace PtxUtils
 			BidiContext contextToLeft, contextToRight;
 			int countToLeft = DistanceToStrongChar(list, index, true, out contextToLeft);
 			int countToRight = DistanceToStrongChar(list, index, false, out contextToRight);
-			if(countToRight != -1 && countToRight < countToLeft) return contextToRight;
+			if(countToRight != -1 && (countToLeft == -1 || countToRight < countToLeft)) return contextToRight;
 			if(countToLeft != -1) return contextToLeft;
 			return BidiContext.Weak;
 		}
@@ -105,7 +105,8 @@ namespace PtxUtils
 			StringBuilder sb = new StringBuilder();
 			foreach(var s in Segments(str)) {
 				if(!string.IsNullOrEmpty(s)) {
-					if(CharExtensions.IsRandALCat(s[0])) {
+					// A run is RTL when it holds an RTL letter; weak characters may lead it.
+					if(s.Any(CharExtensions.IsRandALCat)) {
 						// Reverses text elements, so each letter keeps its combining marks after
 						// it and surrogate pairs stay whole.
 						int[] starts = StringInfo.ParseCombiningCharacters(s);
