@@ -88,6 +88,10 @@ namespace PtxUtils.Tests
 			Assert.Equal(3, Memento.GetXml<Point>(path, "First").X);
 			Assert.Equal(2, Memento.GetXml<Point>(path, "Second").X);
 			Assert.Equal(0, Memento.GetXml<Point>(path, "Missing").X);
+			// A new section goes into the Settings root, also behind an XML declaration.
+			File.WriteAllText(path, "<?xml version=\"1.0\"?><Settings />");
+			Memento.SetXml(new Point { X = 5 }, path, "Third");
+			Assert.Equal(5, Memento.GetXml<Point>(path, "Third").X);
 
 			// A corrupt file is started afresh.
 			File.WriteAllText(path, "<Settings><First>");

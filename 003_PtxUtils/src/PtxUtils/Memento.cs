@@ -366,10 +366,8 @@ namespace PtxUtils
 
             if (node == null)
             {
-                // This assumes the document's first child is the Settings root. A file that begins
-                // with an XML declaration or a comment would have the section appended to the
-                // wrong node.
-                doc.FirstChild.CreateNavigator().AppendChildElement("", section, "", "");
+                // The section goes into the root element, after any XML declaration or comment.
+                doc.DocumentElement.CreateNavigator().AppendChildElement("", section, "", "");
                 node = doc.CreateNavigator().SelectSingleNode("/Settings/" + section);
             }
             // Delete the existing subtree
@@ -455,7 +453,8 @@ namespace PtxUtils
             EnsureMementoDataCreated();
             string data;
             // A missing key leaves data null, and FromXmlString<T> then returns a new T.
-            DataSettings<IPtxUtilsSettings>.Default.MementoData.TryGetValue(key, out data);
+            lock (mementoSyncObj)
+                DataSettings<IPtxUtilsSettings>.Default.MementoData.TryGetValue(key, out data);
             return FromXmlString<T>(data);
         }
 
