@@ -112,6 +112,8 @@ namespace PtxUtils
                     }
                     catch (Exception)
                     {
+                        // A stream opened before Lock failed is closed again.
+                        _linuxLockFile?.Dispose();
                         return false;
                     }
 

@@ -49,18 +49,19 @@ namespace PtxUtils
         [StableAPI]
         public static bool IsKnownValue(Enum<T> val)
         {
-            // Built lazily from T's fields on first use and not locked, so concurrent first calls
-            // can race.
+            // Built lazily from T's fields on first use. The set is filled before it is published,
+            // so concurrent first calls each build a whole set and never see a partial one.
             if (knownValues == null)
             {
-                knownValues = new HashSet<string>();
+                var values = new HashSet<string>();
                 Type t = typeof (T);
                 foreach (var field in t.GetFields().Where(f => f.IsStatic && f.IsPublic))
                 {
                     var val2 = field.GetValue(t);
                     if (val2 is Enum<T>)
-                        knownValues.Add(((Enum<T>)val2).InternalValue);
+                        values.Add(((Enum<T>)val2).InternalValue);
                 }
+                knownValues = values;
             }
             return knownValues.Contains(val.InternalValue);
         }

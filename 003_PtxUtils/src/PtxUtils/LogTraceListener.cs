@@ -30,10 +30,10 @@ namespace PtxUtils
             _logFilePath = logFilePath;
             this.maxLen = maxLen;
 
-            // GetDirectoryName returns null for a root or bare name, and Directory.Exists(null)
-            // returns false.
-            if (!Directory.Exists(Path.GetDirectoryName(logFilePath)))
-                Directory.CreateDirectory(Path.GetDirectoryName(logFilePath));
+            // GetDirectoryName returns null for a root and "" for a bare name: no folder to create.
+            string folder = Path.GetDirectoryName(logFilePath);
+            if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
+                Directory.CreateDirectory(folder);
 
             if (!OpenLogFile(logFilePath)) {
                 // If the file is locked, for example by another process, a per-process name based

@@ -50,12 +50,9 @@ namespace PtxUtils
 
 		public override bool Equals(object obj)
 		{
-			if (obj == null)
-				return false;
-			// Equality is decided by hash code alone, so unrelated objects, or errors whose hashes
-			// collide, compare as equal.
-			var match = GetHashCode() == obj.GetHashCode();
-			return match;
+			// Equal errors have the same path and message.
+			var other = obj as ValidationError;
+			return other != null && other.XPath == XPath && other.Message == Message;
 		}
 
 		public override int GetHashCode()

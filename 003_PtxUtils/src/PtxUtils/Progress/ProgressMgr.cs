@@ -416,7 +416,7 @@ namespace PtxUtils.Progress
 
       public override void Dispose()
       {
-        _progress.End();
+        if ( !_disposed ) _progress.End();
         base.Dispose();
       }
 
@@ -438,7 +438,7 @@ namespace PtxUtils.Progress
 
       public override void Dispose()
       {
-        _progress.End();
+        if ( !_disposed ) _progress.End();
         base.Dispose();
       }
 
@@ -466,7 +466,7 @@ namespace PtxUtils.Progress
     private abstract class ProgressSessionBase : IProgressSessionBase
     {
       protected readonly Progress _progress;
-      private bool _disposed;
+      protected bool _disposed;
 
       protected ProgressSessionBase( Progress progress )
       {
@@ -513,8 +513,7 @@ namespace PtxUtils.Progress
 
       public virtual void Dispose()
       {
-        // Dispose is not guarded against a second call; a repeated Dispose runs End again and pops
-        // another level.
+        // The sessions end their level only on the first Dispose, so a repeated one pops nothing.
         _disposed = true;
         GC.SuppressFinalize(this);
       }
