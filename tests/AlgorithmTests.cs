@@ -96,8 +96,10 @@ namespace PtxUtils.Tests
 			var folded = new List<string>();
 			Assert.Equal("a=1", Merge("a=1 a=2", "a=1", "a", MergeUtils.MergeOrderRules.Loose, false, (first, later) => folded.Add(later.Value)));
 			Assert.Equal(new[] { "2" }, folded);
-			// Strict with identical orders gives a repeated key once too.
+			// A repeated key is merged once, and what follows its first place is kept.
 			Assert.Equal("a=1", Merge("a=1 a=2", "a=1 a=2", "a", MergeUtils.MergeOrderRules.Strict, false, (first, later) => { }));
+			Assert.Equal("a= z=", Merge("a", "a z z", "a", MergeUtils.MergeOrderRules.Loose, false, (first, later) => { }));
+			Assert.Equal("a= z=", Merge("b a", "a z a", "a b", MergeUtils.MergeOrderRules.Loose, false, (first, later) => { }));
 		}
 	}
 

@@ -64,8 +64,8 @@ namespace PtxUtils
                     // Strict mode - can't do anything unless we can keep us both happy
                     if (myAndTheirOrderIdentical)
                     {
-                        // Identical - go for it (a repeated key is visited once)
-                        unionKeys = myKeys.Distinct().ToList();
+                        // Identical - go for it
+                        unionKeys = new List<K>(myKeys);
                     }
                     else if (!myOrderChanged && !theirOrderChanged && !(haveMyLocalChanges && haveTheirLocalChanges))
                     {
@@ -94,8 +94,8 @@ namespace PtxUtils
             }
 
             // unionKeys holds only keys present in mine or theirs, so a key removed on both sides
-            // is never visited.
-            foreach (K key in unionKeys)
+            // is never visited. A repeated key is visited once.
+            foreach (K key in unionKeys.Distinct())
             {
                 // Item is in both - use merger to create union
                 if (myIndex.ContainsKey(key))
@@ -187,7 +187,8 @@ namespace PtxUtils
             Dictionary<T, int> bIndex = new Dictionary<T, int>(bKeys.Count);
             for (int i = 0; i < aKeys.Count; ++i)
                 aIndex[aKeys[i]] = i;
-            for (int i = 0; i < bKeys.Count; ++i)
+            // A repeated key is placed at its first position, where its item is kept.
+            for (int i = bKeys.Count - 1; i >= 0; --i)
                 bIndex[bKeys[i]] = i;
 
 
