@@ -21,29 +21,29 @@ namespace PtxUtils {
             this.Load(iniLines);
         }
         protected void Load(IEnumerable<string> iniLines) {
-            this.lines = iniLines.ToList<string>();
+            this.lines = iniLines.ToList();
         }
         /// <summary>
         /// Returns true when any line differs. When the line count matches, only differing entries
         /// are replaced in place; otherwise the whole list is reloaded.
         /// </summary>
         public bool LoadIfChanged(string path) {
-            string[] array = File.ReadAllLines(path, Encoding.UTF8);
+            string[] fileLines = File.ReadAllLines(path, Encoding.UTF8);
             if (this.AlternateFunctionality) {
                 // The file is read twice in this mode, and only the UTF-16 read is kept.
-                array = File.ReadAllLines(path, Encoding.Unicode);
+                fileLines = File.ReadAllLines(path, Encoding.Unicode);
             }
-            if (this.lines != null && array.Count<string>() == this.lines.Count) {
+            if (this.lines != null && fileLines.Length == this.lines.Count) {
                 bool result = false;
                 for (int i = 0; i < this.lines.Count; i++) {
-                    if (array[i] != this.lines[i]) {
+                    if (fileLines[i] != this.lines[i]) {
                         result = true;
-                        this.lines[i] = array[i];
+                        this.lines[i] = fileLines[i];
                     }
                 }
                 return result;
             }
-            this.Load(array);
+            this.Load(fileLines);
             return true;
         }
         public void Save(string path) {
@@ -121,22 +121,22 @@ namespace PtxUtils {
         /// lines included. The new items are followed by one blank line.
         /// </summary>
         public void WriteSection(string section, IEnumerable<KeyValuePair<string, string>> items) {
-            int num = this.lines.FindIndex((string l) => GetSection(l) == section);
-            if (num != -1) {
-                int num2 = this.lines.FindIndex(num + 1, (string l) => GetSection(l) != null);
-                if (num2 != -1)
-                    this.lines.RemoveRange(num + 1, num2 - num - 1);
+            int sectionIndex = this.lines.FindIndex(l => GetSection(l) == section);
+            if (sectionIndex != -1) {
+                int nextSectionIndex = this.lines.FindIndex(sectionIndex + 1, l => GetSection(l) != null);
+                if (nextSectionIndex != -1)
+                    this.lines.RemoveRange(sectionIndex + 1, nextSectionIndex - sectionIndex - 1);
                 else
-                    this.lines.RemoveRange(num + 1, this.lines.Count - num - 1);
+                    this.lines.RemoveRange(sectionIndex + 1, this.lines.Count - sectionIndex - 1);
             } else {
                 this.lines.Add("[" + section + "]");
-                num = this.lines.Count - 1;
+                sectionIndex = this.lines.Count - 1;
             }
             // The blank line is inserted first, so InsertRange at the same index puts the items
             // above it.
-            this.lines.Insert(num + 1, "");
-            this.lines.InsertRange(num + 1, from item in items
-                                                select this.FormatLine(item.Key, item.Value));
+            this.lines.Insert(sectionIndex + 1, "");
+            this.lines.InsertRange(sectionIndex + 1, from item in items
+                                                         select this.FormatLine(item.Key, item.Value));
         }
         /// <summary>
         /// This strips a trailing blank line from the stored lines, so calling ToString changes the
@@ -162,8 +162,7 @@ namespace PtxUtils {
         }
         private KeyValuePair<string, string> GetData(string line) {
             KeyValuePair<string, string> nullPair = new KeyValuePair<string, string>(null, null);
-            // With an empty char array, TrimStart trims whitespace.
-            line = line.TrimStart(new char[0]);
+            line = line.TrimStart();
             if (line.StartsWith("#", StringComparison.Ordinal))
                 return nullPair;
             // The line is split only at the first '=', so the value may contain '='. For example
@@ -190,10 +189,10 @@ namespace PtxUtils {
         private int FindLine(string section, string key, out KeyValuePair<string, string> foundItem) {
             foundItem = new KeyValuePair<string, string>();
             int result = -1;
-            int num = this.lines.FindIndex((string l) => GetSection(l) == section);
-            if (num >= 0) {
-                result = num;
-                for (int i = num + 1; i < this.lines.Count; i++) {
+            int sectionIndex = this.lines.FindIndex(l => GetSection(l) == section);
+            if (sectionIndex >= 0) {
+                result = sectionIndex;
+                for (int i = sectionIndex + 1; i < this.lines.Count; i++) {
                     if (GetSection(this.lines[i]) != null) {
                         break;
                     }
