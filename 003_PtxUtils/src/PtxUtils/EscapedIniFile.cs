@@ -33,11 +33,9 @@ namespace PtxUtils
         {
             string result = "";
 
-            string input = value;
-
-            for (int i = 0; i < input.Length; i++)
+            for (int i = 0; i < value.Length; i++)
             {
-                char c = input[i];
+                char c = value[i];
 
                 switch (c)
                 {
@@ -79,10 +77,10 @@ namespace PtxUtils
 
                 if (c == '\\')
                 {
-                    string s2 = value.Substring(i + 1);
-                    char c2 = s2[0];
+                    string rest = value.Substring(i + 1);
+                    char code = rest[0];
 
-                    switch (c2)
+                    switch (code)
                     {
                         case '\\':
                             result += "\\";
@@ -105,7 +103,7 @@ namespace PtxUtils
                             i++;
                             break;
                         case 'u':
-                            result += (char) Convert.ToInt32(s2.Substring(1, 4), 16);
+                            result += (char) Convert.ToInt32(rest.Substring(1, 4), 16);
                             i += 5;
                             break;
                     }

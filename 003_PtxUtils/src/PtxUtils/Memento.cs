@@ -104,21 +104,18 @@ namespace PtxUtils
         [CanBeNull]
         public static T GetXml<T>(byte[] data) where T : class, new()
         {
+            try
             {
-                try
+                using (var ms = new MemoryStream(data))
                 {
-                    using (var ms = new MemoryStream(data))
-                    {
-                        return Deserialize<T>(ms);
-                    }
+                    return Deserialize<T>(ms);
                 }
-                catch (Exception)
-                {
-                }
-
-                return null;
             }
-            
+            catch (Exception)
+            {
+            }
+
+            return null;
         }
 
         [NotNull]
@@ -197,10 +194,10 @@ namespace PtxUtils
                     xmlwriter.Flush();
                 }
                 string ret = Encoding.UTF8.GetString(ms.ToArray());
-                // With or without the declaration, the UTF-8 preamble decodes to a leading U+FEFF
-                // (65279), so it is removed and the string starts with the declaration or the root
-                // element. An empty result would throw on ret[0].
-                return ret[0] == 65279  ? ret.Substring(1) : ret;
+                // With or without the declaration, the UTF-8 preamble decodes to a leading U+FEFF,
+                // so it is removed and the string starts with the declaration or the root element.
+                // An empty result would throw on ret[0].
+                return ret[0] == '\uFEFF' ? ret.Substring(1) : ret;
             }
 
         }
@@ -327,10 +324,10 @@ namespace PtxUtils
 
                 XmlReader reader = child.ReadSubtree();
 
-                var tranrule = ser.Deserialize(reader) as T;
+                var result = ser.Deserialize(reader) as T;
 
-                if (tranrule != null)
-                    return tranrule;
+                if (result != null)
+                    return result;
             }
             catch
             {
