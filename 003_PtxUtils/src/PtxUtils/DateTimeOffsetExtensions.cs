@@ -40,13 +40,13 @@ namespace PtxUtils
 
                 var utcOffset = new TimeSpan( Int32.Parse(timeZoneParts[0]), Int32.Parse(timeZoneParts[1]), 0);
 
-                var dateTimePart2 = double.Parse(timeParts[2], CultureInfo.InvariantCulture); 
-                int dateTimePart2WholeSeconds  = (int)dateTimePart2;
+                var seconds = double.Parse(timeParts[2], CultureInfo.InvariantCulture); 
+                int wholeSeconds  = (int)seconds;
                 // Only milliseconds survive: 14.78848 gives 14 seconds and 788 ms.
-                int fractionSeconds = (int)((dateTimePart2 - dateTimePart2WholeSeconds) * 1000);
+                int fractionSeconds = (int)((seconds - wholeSeconds) * 1000);
 
                 return new DateTimeOffset(Int32.Parse(rawDateParts[0]), Int32.Parse(rawDateParts[1]), Int32.Parse(rawDateParts[2]),
-                                          Int32.Parse(timeParts[0]), Int32.Parse(timeParts[1]), dateTimePart2WholeSeconds, fractionSeconds,
+                                          Int32.Parse(timeParts[0]), Int32.Parse(timeParts[1]), wholeSeconds, fractionSeconds,
                                           utcOffset);
             }
             catch

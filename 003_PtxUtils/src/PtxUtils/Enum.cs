@@ -57,9 +57,9 @@ namespace PtxUtils
                 Type t = typeof (T);
                 foreach (var field in t.GetFields().Where(f => f.IsStatic && f.IsPublic))
                 {
-                    var val2 = field.GetValue(t);
-                    if (val2 is Enum<T>)
-                        values.Add(((Enum<T>)val2).InternalValue);
+                    var fieldValue = field.GetValue(t);
+                    if (fieldValue is Enum<T>)
+                        values.Add(((Enum<T>)fieldValue).InternalValue);
                 }
                 knownValues = values;
             }

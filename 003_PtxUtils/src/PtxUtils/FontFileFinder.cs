@@ -50,13 +50,13 @@ namespace PtxUtils
 					if (l.StartsWith(fontName, StringComparison.Ordinal)
 						&& l.Contains("TrueType"))
 					{
-						var fontNameWithTrueTypeTag = l.Replace(" (TrueType)", string.Empty);
+						var fontNameWithoutTrueTypeTag = l.Replace(" (TrueType)", string.Empty);
 						// For example, the font "Arial" and the entry "Arial Bold (TrueType)" give
 						// the suffix " Bold", keeping its leading space.
-						var suffix = fontNameWithTrueTypeTag.Replace(fontName, string.Empty);
+						var suffix = fontNameWithoutTrueTypeTag.Replace(fontName, string.Empty);
 						// A style is skipped when a known family already begins with the full
 						// registry name minus its TrueType tag.
-						if (!knownFamilies.Any(x => x.StartsWith(fontNameWithTrueTypeTag, StringComparison.Ordinal)))
+						if (!knownFamilies.Any(x => x.StartsWith(fontNameWithoutTrueTypeTag, StringComparison.Ordinal)))
 						{
 							yield return suffix;
 						}
@@ -67,16 +67,16 @@ namespace PtxUtils
 			protected virtual bool IsFontMatch(string fontToCheck, Tuple<string, string> fontFromRegistry)
 			{
 				string regName = fontFromRegistry.Item1.Trim();
-				var fileNameWithoutExtension = fontFromRegistry.Item2;
+				var fileName = fontFromRegistry.Item2;
 
-				bool hasInvalidPathChars = fileNameWithoutExtension.Any(c => Path.GetInvalidPathChars().Contains(c));
+				bool hasInvalidPathChars = fileName.Any(c => Path.GetInvalidPathChars().Contains(c));
 				if (hasInvalidPathChars)
 				{
 					return false;
 				}
 
 				// A match on the file name is tried before the registry display name.
-				var nameOnDisk = Path.GetFileNameWithoutExtension(PathUtils.TrimFileNumbering(fileNameWithoutExtension));
+				var nameOnDisk = Path.GetFileNameWithoutExtension(PathUtils.TrimFileNumbering(fileName));
 				if (nameOnDisk == fontToCheck)
 				{
 					return true;

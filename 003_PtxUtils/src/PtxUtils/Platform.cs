@@ -323,7 +323,7 @@ namespace PtxUtils
 			if (!IsWindows)
 				return string.Empty;
 
-			string graphicsCard = string.Empty;
+			string graphicsDriver = string.Empty;
 			ErrorUtils.IgnoreErrors("Graphics driver information is not critical", () =>
 			{
 			dynamic searcher = ManagementObjectSearcher.Create("select * from Win32_VideoController");
@@ -334,14 +334,14 @@ namespace PtxUtils
 				// the driver is empty whenever the card name is empty or no controller matches.
 				if (gpu["Description"] as string == GetSystemGraphicsCard())
 				{
-					graphicsCard = gpu["DriverVersion"] as string;
+					graphicsDriver = gpu["DriverVersion"] as string;
 					break;
 				}
 			}
 			});
 			// A matching controller without a DriverVersion string leaves this null, so an empty
 			// string is returned instead.
-			return graphicsCard ?? "";
+			return graphicsDriver ?? "";
 		}
 	}
 }

@@ -89,10 +89,10 @@ namespace PtxUtils.Fonts
 				{
 					if (iff.NameLower.StartsWith(fontNameLower, StringComparison.Ordinal))
 					{
-						var fontNameWithTrueTypeTag = iff.Name.Replace(" (TrueType)", string.Empty);
+						var fontNameWithoutTrueTypeTag = iff.Name.Replace(" (TrueType)", string.Empty);
 						// We only want to show styles that don't start with families we already know about
-						var styleName = fontNameWithTrueTypeTag.Replace(fontName, string.Empty);
-						if (!knownFamilies.Any(x => x.StartsWith(fontNameWithTrueTypeTag, StringComparison.Ordinal)))
+						var styleName = fontNameWithoutTrueTypeTag.Replace(fontName, string.Empty);
+						if (!knownFamilies.Any(x => x.StartsWith(fontNameWithoutTrueTypeTag, StringComparison.Ordinal)))
 							yield return styleName;
 					}
 				}
