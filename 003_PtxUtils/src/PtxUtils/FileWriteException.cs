@@ -18,7 +18,7 @@ namespace PtxUtils
         /// </summary>
         /// <param name="filename">The filename where the exception occurred.</param>
         /// <param name="innerException">The inner exception.</param>
-        public FileWriteException(string filename, System.Exception innerException) : base(string.Format("Error writing to file '{0}'", (object) filename), innerException)
+        public FileWriteException(string filename, System.Exception innerException) : base(string.Format("Error writing to file '{0}'", filename), innerException)
         {
             // The message is built by the base constructor, so Filename is kept separately for
             // callers.

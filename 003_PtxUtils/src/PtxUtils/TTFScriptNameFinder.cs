@@ -86,7 +86,7 @@ namespace PtxUtils
 			// inclusive. This is not a majority vote, so one foreign character can decide the
 			// script. Empty text matches nothing and gives null.
 			return scripts.FirstOrDefault(scriptRange =>
-				text.Any(cc => cc >= scriptRange.StartChar && !(cc > scriptRange.EndChar)));
+				text.Any(cc => cc >= scriptRange.StartChar && cc <= scriptRange.EndChar));
 		}
 
 		public static string GetScriptName(string text)

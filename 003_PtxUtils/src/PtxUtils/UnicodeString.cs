@@ -144,7 +144,7 @@ namespace PtxUtils
 					}
 					else
 					{
-						this.convertedCharacters[convertedLength++] = (int) str[i];
+						this.convertedCharacters[convertedLength++] = str[i];
 						++i;
 					}
 				}
@@ -188,7 +188,7 @@ namespace PtxUtils
 					var bldr = new StringBuilder(convertedLength);
 					for (var i = substringStart; i < substringStart + convertedLength; ++i)
 					{
-						if (convertedCharacters[i] > 65535)
+						if (convertedCharacters[i] > char.MaxValue)
 							bldr.Append(char.ConvertFromUtf32(convertedCharacters[i]));
 						else
 							bldr.Append((char) convertedCharacters[i]);

@@ -59,8 +59,7 @@ namespace PtxUtils
 		{
 			// The hash combines the path and the message by XOR. A null or empty path hashes like
 			// the empty string.
-			var hashCode = ((!string.IsNullOrEmpty(XPath) ? XPath.GetHashCode() : "".GetHashCode()) ^ Message.GetHashCode());
-			return hashCode;
+			return (!string.IsNullOrEmpty(XPath) ? XPath.GetHashCode() : "".GetHashCode()) ^ Message.GetHashCode();
 		}
 
 		public override string ToString()

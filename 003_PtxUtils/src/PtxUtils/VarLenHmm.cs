@@ -219,7 +219,6 @@ namespace PtxUtils
 				}
 			}
 
-			var bestp = maxp;
 			var seqbest = new List<int>();
 			var obsbest = new List<int>();
 			var idx = maxbi;
@@ -238,7 +237,7 @@ namespace PtxUtils
 			obsbest.Reverse();
 			states = seqbest.ToArray();
 			outputs = obsbest.ToArray();
-			return bestp;
+			return maxp;
 		}
 
 		/// <summary> Calculate and return the probability of observing the entire given input sequence.

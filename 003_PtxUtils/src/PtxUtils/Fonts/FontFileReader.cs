@@ -92,8 +92,7 @@ namespace PtxUtils.Fonts
 		{
 			// The left operand of + is evaluated first, so the first byte read becomes the high
 			// byte. Bytes 01 02 give 258.
-			uint ret = (ReadTTFUByte() << 8) + ReadTTFUByte();
-			return ret;
+			return (ReadTTFUByte() << 8) + ReadTTFUByte();
 		}
 
 		public uint CurrentPos => (uint)_stream.Position;

@@ -201,8 +201,7 @@ namespace PtxUtils.Fonts
 				_offset = reader.ReadTTFULong();
 				_length = reader.ReadTTFULong();
 				// The 4 tag bytes become a 4-character key, one char per byte.
-				var dirTag = Encoding.GetEncoding("ISO-8859-1").GetString(tag);
-				return dirTag;
+				return Encoding.GetEncoding("ISO-8859-1").GetString(tag);
 			}
 
 			public override string ToString()

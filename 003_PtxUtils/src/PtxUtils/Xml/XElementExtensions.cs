@@ -15,7 +15,7 @@ namespace PtxUtils.Xml
 		    var xAttribute = element.Attribute(name);
 		    // A missing attribute gives defaultValue, and so does passing a null default. An
 		    // attribute that is present but empty gives "".
-		    return (xAttribute != null ? xAttribute.Value : null) ?? defaultValue;
+		    return xAttribute?.Value ?? defaultValue;
 		}
 	}
 }
