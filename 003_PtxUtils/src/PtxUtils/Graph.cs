@@ -146,8 +146,7 @@ namespace PtxUtils
 
 			edges.Add(e, e);
 			Node na = this[a];
-			// The int argument is boxed to object, so this selects the object indexer. That looks
-			// up or creates a node keyed by the boxed id, not the node at that index.
+			// An int argument selects the int indexer, so this is the node with that id.
 			Node nb = this[b];
 
 			if (na.edges == null)

@@ -106,7 +106,7 @@ namespace PtxUtils
         public static void AddRange<T>(this List<T> tList, int index, IEnumerable<T> items)
         {
             // Reversing while inserting at the same index keeps the items in their original order.
-            // ToArray first lets items be tParams taken from tList itself.
+            // ToArray first lets items be taken from tList itself.
             foreach (var item in items.ToArray().Reverse())
             {
                 tList.Insert(index, item);
